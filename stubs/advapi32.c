@@ -95,8 +95,8 @@ int ControlService(void *h, DWORD control, SERVICE_STATUS *status)
     if (control != 1) return fail(1052);    /* only SERVICE_CONTROL_STOP */
     if (states[i] != 4) return fail(1062);  /* ERROR_SERVICE_NOT_ACTIVE */
     states[i] = 1;
-    QueryServiceStatus(h, status);
-    return save() ? 1 : fail(5);
+    if (!save()) return fail(5);
+    return QueryServiceStatus(h, status);
 }
 
 int QueryServiceConfigW(void *h, QUERY_SERVICE_CONFIGW *config, DWORD size, DWORD *needed)
