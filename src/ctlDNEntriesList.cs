@@ -34,6 +34,7 @@ namespace Solbetec.DranolinMC
         private string childName;
         private bool selectFirst;
         private DataNode dnEntries;
+        private DataNode selectedNode;
 
         public ctlDNEntriesList()
         {
@@ -78,17 +79,11 @@ namespace Solbetec.DranolinMC
             get { return FindForm() as ConnectableForm; }
         }
 
-        private DataNode selectedNode
-        {
-            get { return (dnEntries == null || lbEntries.SelectedItem == null) ? null : dnEntries.childs[(string)lbEntries.SelectedItem]; }
-        }
-
         /// <summary>Refills the list when an entry was renamed, keeping the selection.</summary>
         private void updateList()
         {
-            DataNode selected = selectedNode;
             if ((dnEntries != null) && !lbEntries.Items.Cast<string>().SequenceEqual(visibleEntries())) {
-                fill(selected);
+                fill(selectedNode);
             }
         }
 
@@ -114,13 +109,13 @@ namespace Solbetec.DranolinMC
 
         private void lbEntries_SelectedIndexChanged(object sender, EventArgs e)
         {
-            DataNode selected = selectedNode;
-            if (selected == null) {
+            selectedNode = (lbEntries.SelectedItem == null) ? null : dnEntries.childs[(string)lbEntries.SelectedItem];
+            if (selectedNode == null) {
                 if (EntryDeselected != null) {
                     EntryDeselected(this, EventArgs.Empty);
                 }
             } else if (EntrySelected != null) {
-                EntrySelected(this, new SelectedDataNodeEventArgs(selected));
+                EntrySelected(this, new SelectedDataNodeEventArgs(selectedNode));
             }
         }
 
@@ -136,11 +131,10 @@ namespace Solbetec.DranolinMC
 
         private void btDelete_Click(object sender, EventArgs e)
         {
-            DataNode selected = selectedNode;
-            if ((selected == null) || !form.GetConnected()) {
+            if ((selectedNode == null) || !form.GetConnected()) {
                 return;
             }
-            selected.state = DataNode.State._DELETE;
+            selectedNode.state = DataNode.State._DELETE;
             fill(null);
             form.EnableApply();
         }
