@@ -1,9 +1,11 @@
 /* Stand-in for Windows' file name rules, which Mono 6.8 no longer maps (MONO_IOMAP is gone).
    Loaded with LD_PRELOAD: a path that holds a backslash, as the code's "dir\key0802" and
    "isapi\..." do, has its backslashes read as slashes, and each part of it that does not exist as
-   written is matched to a directory entry without regard to case. Other paths are left alone. */
+   written is matched to a directory entry without regard to case, and, as on Windows, such a file
+   that this process holds open is not truncated by another open. Other paths are left alone. */
 #define _GNU_SOURCE
 #include <dirent.h>
+#include <errno.h>
 #include <dlfcn.h>
 #include <fcntl.h>
 #include <limits.h>
@@ -39,6 +41,22 @@ static const char *map(const char *path, char *buf)
     return buf;
 }
 
+static int heldOpen(const char *path)
+{
+    struct stat st, held;
+    char link[300];
+    struct dirent *e;
+    DIR *dir;
+    int found = 0;
+    if (stat(path, &st) != 0 || !(dir = opendir("/proc/self/fd"))) return 0;
+    while (!found && (e = readdir(dir))) {
+        snprintf(link, sizeof link, "/proc/self/fd/%s", e->d_name);
+        found = stat(link, &held) == 0 && held.st_dev == st.st_dev && held.st_ino == st.st_ino;
+    }
+    closedir(dir);
+    return found;
+}
+
 #define REAL(name) static __typeof__(&name) real; if (!real) real = dlsym(RTLD_NEXT, #name)
 
 int open(const char *path, int flags, ...)
@@ -50,7 +68,9 @@ int open(const char *path, int flags, ...)
     va_start(ap, flags);
     mode = va_arg(ap, int);
     va_end(ap);
-    return real(map(path, buf), flags, mode);
+    path = map(path, buf);
+    if (path == buf && (flags & O_TRUNC) && heldOpen(path)) { errno = EBUSY; return -1; }
+    return real(path, flags, mode);
 }
 
 int stat(const char *path, struct stat *st)

@@ -98,7 +98,8 @@ namespace WGConfigurator.Tests
 
         /// <summary>
         /// Answers the dialogs that open next, one step a dialog: a step clicks the button with that
-        /// text, or, starting with "=", first types the rest into the dialog's text box.
+        /// text, or, starting with "=", first types the rest into the dialog's
+        /// editable combo box or else its text box.
         /// </summary>
         public void Answer(params string[] steps)
         {
@@ -107,7 +108,8 @@ namespace WGConfigurator.Tests
             answering.Tick += (s, e) => {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) {
                     if (next < steps.Length && steps[next].StartsWith("=")) {
-                        Find<TextBox>(f).First().Text = steps[next++].Substring(1);
+                        Control box = Find<ComboBox>(f).FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                        (box ?? Find<TextBox>(f).First()).Text = steps[next++].Substring(1);
                     }
                     if (next < steps.Length) {
                         Button b = Find<Button>(f).FirstOrDefault(i => i.Text.Replace("&", "") == steps[next]);
