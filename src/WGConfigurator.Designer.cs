@@ -206,10 +206,10 @@ namespace Solbetec.LDRConfigurator
             tcSiteModule = put(tabPageSites, new TabControl { Height = 350 }, "tcSiteModule", 165, 86, 665, null);
 
             tpSiteTarget = put(tcSiteModule, new TabPage(), "tpSiteTarget", 0, 0, 0, "Target");
-            tbSiteProxies = field(tpSiteTarget, new TextBox(), "tbSiteProxies", "Proxies:", 8, 8, 300);
-            lbSiteProxies = put(tpSiteTarget, new ListBox { Height = 46, IntegralHeight = false }, "lbSiteProxies", 440, 8, 200, null);
-            tbSiteDstHost = field(tpSiteTarget, new TextBox(), "tbSiteDstHost", "Destination host:", 8, 34, 200);
-            tbSiteDstPort = field(tpSiteTarget, new TextBox(), "tbSiteDstPort", "Port:", 340, 34, 60);
+            tbSiteProxies = field(tpSiteTarget, new TextBox(), "tbSiteProxies", "Proxies:", 8, 8, 240);
+            lbSiteProxies = put(tpSiteTarget, new ListBox { Height = 46, IntegralHeight = false }, "lbSiteProxies", 500, 8, 140, null);
+            tbSiteDstHost = field(tpSiteTarget, new TextBox(), "tbSiteDstHost", "Destination host:", 8, 34, 110);
+            tbSiteDstPort = field(tpSiteTarget, new TextBox(), "tbSiteDstPort", "Port:", 250, 34, 60);
             cbSiteConfigdstFlags0x800000_EnableSSL = put(tpSiteTarget, new CheckBox { AutoSize = true }, "cbSiteConfigdstFlags0x800000_EnableSSL", 8, 62, 0, "Enable SSL");
             cbSiteEnsureTopFrame = put(tpSiteTarget, new CheckBox { AutoSize = true }, "cbSiteEnsureTopFrame", 250, 62, 0, "Ensure top frame");
             gbSiteConfigdstFlagsSSLOptions = put(tpSiteTarget, new GroupBox { Height = 70 }, "gbSiteConfigdstFlagsSSLOptions", 8, 86, 640, "SSL options");
