@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Solbetec.ComtMC;
 using Xunit;
 using static WGConfigurator.Tests.Harness;
@@ -84,6 +85,23 @@ namespace WGConfigurator.Tests
             Assert.Equal(0x100, Value(configuration, "dstSecurityFlags"));
             Assert.Equal("GET", Value(configuration, "loginRequestMethod"));
             Assert.Null(Value(@"Sites\New Site", "host"));
+        }
+
+        [Fact]
+        public void RenamedSiteMovesWithItsSubkeysOnApply()
+        {
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Key + @"\Sites\Old\Configuration")) {
+                k.SetValue("dstHost", "intranet.example");
+            }
+            using (Form form = Open()) {
+                Edit(Get<TextBox>(form, "tbSiteName"), "Portal");
+                Assert.Equal("Portal", Get<ListBox>(form, "lbSites").SelectedItem);
+                Answer("No");
+                Click(form, "btApply");
+            }
+            Assert.Equal("intranet.example", Value(@"Sites\Portal\Configuration", "dstHost"));
+            Assert.Equal(80, Value(@"Sites\Portal\Configuration", "dstPort"));
+            Assert.Null(Value(@"Sites\Old\Configuration", "dstHost"));
         }
 
         [Fact]
