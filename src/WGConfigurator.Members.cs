@@ -371,7 +371,7 @@ namespace Solbetec.LDRConfigurator
 
         private void ShowSplashScreen()
         {
-            Form splash = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.CenterScreen, Size = new Size(320, 90), ShowInTaskbar = false };
+            Form splash = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.CenterScreen, Size = new Size(320, 90), ShowInTaskbar = false, TopMost = true };
             splash.Controls.Add(new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, BorderStyle = BorderStyle.FixedSingle, Text = Text + Environment.NewLine + "loading..." });
             Timer close = new Timer { Interval = 2000 };
             close.Tick += (s, e) => { close.Dispose(); splash.Close(); };
