@@ -118,8 +118,7 @@ namespace Solbetec.LDRConfigurator
                 switch (scst)
                 {
                     // StopPending is treated like Stopped, so a service that is still stopping is
-                    // offered a start. The start request is then issued while the stop may still
-                    // be in progress.
+                    // offered a start. The start request then waits for the stop to finish.
                     case ServiceControllerStatus.Stopped:
                     case ServiceControllerStatus.StopPending:
                         DialogResult dr = MessageBox.Show("Should the service \"IIS\" be started?",
@@ -130,6 +129,8 @@ namespace Solbetec.LDRConfigurator
                             Cursor = Cursors.WaitCursor;
                             try
                             {
+                                if (scst == ServiceControllerStatus.StopPending)
+                                    Services.WaitForServiceStatusWOE(host, ServiceName, ServiceControllerStatus.Stopped, 60);
                                 Services.StartService(host, ServiceName);
                                 // Same two-stage wait as for stopping, but the budget is 2 plus
                                 // 28, for a total of 30.
@@ -316,7 +317,7 @@ namespace Solbetec.LDRConfigurator
                     {
                         setStatusError("File not found.");
                     }
-                    catch (AccessViolationException)
+                    catch (UnauthorizedAccessException)
                     {
                         setStatusError("Access violation.");
                     }
@@ -590,8 +591,8 @@ namespace Solbetec.LDRConfigurator
         #region helping functions
         /// <summary>
         /// Reverses the remote path form. With host "srv", "\\srv\C$\certs\ca.pem" becomes
-        /// "C:\certs\ca.pem". Every '$' in the path is replaced, not just the one in the share
-        /// name.
+        /// "C:\certs\ca.pem". Only the '$' of the drive's share name is replaced; one in a folder
+        /// or file name stays.
         /// </summary>
         private string transformToLocal(String path, bool allowRelativePath)
         {
@@ -600,7 +601,7 @@ namespace Solbetec.LDRConfigurator
             string rstr = path;
             // remove local part of the full path and replace $ by :
             if (host != ".")
-                rstr = rstr.Replace(@"\\" + host + @"\", "").Replace('$', ':');
+                rstr = System.Text.RegularExpressions.Regex.Replace(rstr.Replace(@"\\" + host + @"\", ""), @"^([A-Za-z])\$", "$1:");
             // With relative paths allowed, a path under the connected directory loses that prefix.
             // For example, with directory "C:\gw", "C:\gw\logs\a.log" becomes "logs\a.log". The
             // prefix is matched case-insensitively.
