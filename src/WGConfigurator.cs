@@ -88,8 +88,8 @@ namespace Solbetec.LDRConfigurator
                     // Unlike _connect, any registry error here is rethrown to the caller, because
                     // there is no status label to show it on.
                     dn = dpr.search(RootRegKeyPath, DataProvider.SearchScope.SubTree, null);
-                } catch (Exception e3) {
-                    throw new Exception("Error Accessing the Registry!" + Environment.NewLine + e3.Message);
+                } catch (Exception e) {
+                    throw new Exception("Error Accessing the Registry!" + Environment.NewLine + e.Message);
                 }
 
                 if (dn.getEntryByName("Path") == null) {
@@ -177,11 +177,11 @@ namespace Solbetec.LDRConfigurator
                 return;
             }
 
-            DataAttribute da = dn.getEntryByName("ImagePath");
-            DataAttribute da2 = dn.getEntryByName("Path");
+            DataAttribute daImagePath = dn.getEntryByName("ImagePath");
+            DataAttribute daPath = dn.getEntryByName("Path");
             // Either value is enough to treat the product as installed; only when both are missing
             // does the connect stop.
-            if ((da == null) && (da2 == null)) {
+            if ((daImagePath == null) && (daPath == null)) {
                 setStatusError("Neither \"Path\" nor \"ImagePath\" found in \"" + dn.getRdn() + "\". Product seems to be improperly installed.");
                 return;
             }
