@@ -405,9 +405,7 @@ namespace Solbetec.LDRConfigurator
             {
                 // The log path is converted to one reachable from this machine so that Notepad
                 // opens the remote file.
-                string fn1 = transformToRemote(tbLogFilename.Text);
-
-                System.Diagnostics.Process.Start("notepad.exe", fn1);
+                System.Diagnostics.Process.Start("notepad.exe", transformToRemote(tbLogFilename.Text));
             }
             catch (Exception) { }
         }

@@ -186,10 +186,9 @@ namespace Solbetec.LDRConfigurator
                 return;
             }
 
-            DataNode DefaultValues = ConfigGetDefaultValues();
             // Missing values are filled in before any control is bound, so every getEntryByName
             // lookup in the binding methods finds an entry.
-            ConfigAssignDefaultValues(dn, DefaultValues);
+            ConfigAssignDefaultValues(dn, ConfigGetDefaultValues());
 
             // Both indexers throw if the key is missing, which is why defaults are applied just
             // before.
@@ -723,8 +722,7 @@ namespace Solbetec.LDRConfigurator
             if (dnVariables.childs.TryGetValue(ListItem, out dn)) {
                 // Defaults are filled in before binding so that index, flags and source always
                 // exist for the controls.
-                DataNode DefaultValues = ConfigGetDefaultVariable();
-                ConfigAssignDefaultValues(dn, DefaultValues);
+                ConfigAssignDefaultValues(dn, ConfigGetDefaultVariable());
                 cdb.bind(tbLoginVariableName, dn);
                 cdb.bind(tbLoginVariableIndex, dn.getEntryByName("index"), true);
                 cdb.bind(tbLoginVariableFlags, dn.getEntryByName("flags"), true);
@@ -754,8 +752,7 @@ namespace Solbetec.LDRConfigurator
             }
             _deselectSite();
             if (dnSites.childs.ContainsKey(ListItem)) {
-                DataNode DefaultValues = ConfigGetDefaultSite();
-                ConfigAssignDefaultValues(dnSites.childs[ListItem], DefaultValues);
+                ConfigAssignDefaultValues(dnSites.childs[ListItem], ConfigGetDefaultSite());
                 cdb.bind(tbSiteName, dnSites.childs[ListItem]);
                 dnSelectedSite = dnSites.childs[ListItem];
                 cdb.bind(tbSiteHost, dnSites.childs[ListItem].getEntryByName("host"));
